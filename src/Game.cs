@@ -105,7 +105,7 @@ public class Game : MonoBehaviour
         Restart( _gameState == GameState.Menus );
     }
 
-    public void Restart( bool isMenu )
+    public void Restart( bool isMenu = false )
     {
         // Toggled on every restart, including orientation changes.
         flipped = !flipped;

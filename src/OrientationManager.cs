@@ -47,9 +47,9 @@ public class OrientationManager : Singleton<OrientationManager> {
     // Update is called once per frame
     #region Update
     protected void Update() {
-        // Rotation is only tracked while the game state is NotSet. During play the orientation,
+        // Rotation is only tracked while no round is played (Menus). During play the orientation,
         // and with it the high score slot, stays fixed.
-        if (Game.instance.GameState != GameState.NotSet) {
+        if (Game.instance.GameState != GameState.Menus) {
             return;
         }
         // These readings say nothing about portrait or landscape. They are skipped without being

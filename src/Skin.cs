@@ -85,3 +85,21 @@ public class FontElement {
     public Color colour;
     public int fontSize;
 }
+
+public enum SoundType {
+    MenuMusic,
+    InGameMusic
+}
+
+public enum SkinType {
+    Classic,
+    Neon
+}
+
+public enum UIType {
+    Logo
+}
+
+public enum TextType {
+    Title
+}

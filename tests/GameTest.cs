@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Before each test: a fresh stand-in host, static handlers of destroyed objects dropped, empty
+// PlayerPrefs, a seeded Random; the console is captured so that tests read what the game printed.
+public abstract class GameTest : IDisposable
+{
+    readonly StringWriter output = new StringWriter();
+    readonly TextWriter console = Console.Out;
+
+    protected GameTest()
+    {
+        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), "game-tests-playerprefs.txt"));
+        Engine.Reset();
+        foreach (Type type in typeof(Game).Assembly.GetTypes())
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !type.ContainsGenericParameters)
+                    field.SetValue(null, Live((Delegate)field.GetValue(null)));
+        PlayerPrefs.DeleteAll();
+        UnityEngine.Random.InitState(1);
+        Console.SetOut(output);
+    }
+
+    static Delegate Live(Delegate handlers)
+    {
+        if (handlers == null) return null;
+        Delegate live = null;
+        foreach (Delegate d in handlers.GetInvocationList())
+            if (!(d.Target is UnityEngine.Object o) || o) live = Delegate.Combine(live, d);
+        return live;
+    }
+
+    public void Dispose() => Console.SetOut(console);
+
+    // The program's start, then the typed commands, each as the example reads them.
+    protected static void Start(params string[] commands)
+    {
+        Host.Start();
+        Run(commands);
+    }
+
+    protected static void Run(params string[] commands)
+    {
+        foreach (string command in commands) Host.Run(command);
+    }
+
+    protected string Output => output.ToString();
+
+    protected string Screen()
+    {
+        int from = output.GetStringBuilder().Length;
+        Host.PrintScreen();
+        return output.ToString().Substring(from);
+    }
+
+    protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+}
