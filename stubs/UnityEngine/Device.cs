@@ -197,7 +197,7 @@ namespace UnityEngine
         {
             get
             {
-                foreach (Camera c in Object.FindObjectsOfType(typeof(Camera)))
+                foreach (Camera c in Engine.Components(typeof(Camera)))
                     if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
