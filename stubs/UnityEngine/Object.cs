@@ -304,8 +304,9 @@ namespace UnityEngine
             since = Time.time;
             try
             {
-                if (routine.MoveNext()) wait = routine.Current;
-                else done = true;
+                // A WaitWhile whose condition is already false does not wait: the routine goes on at once.
+                do done = !routine.MoveNext();
+                while (!done && (wait = routine.Current) is WaitWhile ww && !ww.predicate());
             }
             catch (Exception e)
             {
