@@ -193,11 +193,16 @@ namespace UnityEngine
         public float orthographicSize = 5;
         public float aspect => (float)Screen.width / Screen.height;
 
+        // Every camera made, in creation order, so that main needs no search through all objects.
+        static readonly List<Camera> made = new List<Camera>();
+        public Camera() => made.Add(this);
+
         public static Camera main
         {
             get
             {
-                foreach (Camera c in Object.FindObjectsOfType(typeof(Camera)))
+                made.RemoveAll(c => c.destroyed);
+                foreach (Camera c in made)
                     if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
                 return null;
             }
