@@ -16,14 +16,27 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(Path.GetTempPath(), "game-tests-playerprefs.txt"));
+        Reset();
+        PlayerPrefs.DeleteAll();
+        UnityEngine.Random.InitState(1);
+        Console.SetOut(output);
+    }
+
+    static void Reset()
+    {
         Engine.Reset();
         foreach (Type type in typeof(Game).Assembly.GetTypes())
             foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !type.ContainsGenericParameters)
                     field.SetValue(null, Live((Delegate)field.GetValue(null)));
-        PlayerPrefs.DeleteAll();
-        UnityEngine.Random.InitState(1);
-        Console.SetOut(output);
+    }
+
+    // As after quitting and starting the program again: only what PlayerPrefs saved is kept.
+    protected static void Relaunch(params string[] commands)
+    {
+        Reset();
+        PlayerPrefs.Reload();
+        Start(commands);
     }
 
     static Delegate Live(Delegate handlers)

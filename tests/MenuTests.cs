@@ -31,17 +31,6 @@ public class MenuTests : GameTest
         for (int i = 0; i < 60 && Game.instance.GameState != GameState.PostGame; i++) Run("wait 0.5");
     }
 
-    // As after quitting and starting again: objects, handlers of dead objects and prefs held in memory go.
-    static void NewStart()
-    {
-        Engine.Reset();
-        PlayerPrefs.Reload();
-        foreach (FieldInfo f in typeof(Game).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters).SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.NonPublic)))
-            if (f.GetValue(null) is System.Delegate d)
-                f.SetValue(null, d.GetInvocationList().Where(h => !(h.Target is Object o) || o).Aggregate((System.Delegate)null, (a, h) => System.Delegate.Combine(a, h)));
-        Start("wait 1");
-    }
-
     [Fact]
     public void LeaderboardsAndAchievementsShowOnlineAndFailOfflineForTwoSeconds()
     {
@@ -95,7 +84,7 @@ public class MenuTests : GameTest
         Assert.Equal(-80f, Volume(Mix.Music));
         Assert.Contains("image Sfx: Sfx-on RGBA(1.000, 1.000, 1.000, 1.000)", Screen());
 
-        NewStart();
+        Relaunch("wait 1");
         Assert.Equal(0f, Volume(Mix.Sfx));
         Assert.Equal(-80f, Volume(Mix.Music));
         Assert.Contains("image Music: Music-off RGBA(1.000, 1.000, 1.000, 0.500)", Screen());

@@ -7,17 +7,6 @@ using Xunit;
 
 public class SkinTests : GameTest
 {
-    // Quit and start again: a fresh host and static handlers of the old objects dropped, PlayerPrefs kept.
-    static void Relaunch(params string[] commands)
-    {
-        Engine.Reset();
-        foreach (Type t in typeof(Game).Assembly.GetTypes())
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!t.ContainsGenericParameters && f.GetValue(null) is Delegate d)
-                    f.SetValue(null, d.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object o) || o).Aggregate((Delegate)null, Delegate.Combine));
-        Start(commands);
-    }
-
     static T[] All<T>() where T : UnityEngine.Object => (T[])UnityEngine.Object.FindObjectsOfType(typeof(T));
 
     static Color Palette(Texture2D palette) => palette.GetPixelBilinear((MobiusTime.startTime + MobiusTime.time) % 97 / 97, 0);
@@ -37,6 +26,7 @@ public class SkinTests : GameTest
         Assert.Contains("BuyText: BUY", Screen());
 
         PlayerPrefs.SetInt("t", 10);
+        PlayerPrefs.Save();
         Relaunch("wait 1", "click Store", "wait 1", "click Buy1", "wait 1");
         const string bought = "text Name: Classic\ntext BuyText: USE\ntext Name: Neon\ntext BuyText: ACTIVE\n";
         Assert.Contains(bought + "text Tokens: 5", Screen());
