@@ -26,14 +26,14 @@ public static class Host
     }
 
     // One frame; while rotation is unlocked the screen follows the device first.
-    public static void Step()
+    public static void Step(Action input = null)
     {
         bool landscape = Input.deviceOrientation == DeviceOrientation.LandscapeLeft || Input.deviceOrientation == DeviceOrientation.LandscapeRight;
         bool portrait = Input.deviceOrientation == DeviceOrientation.Portrait || Input.deviceOrientation == DeviceOrientation.PortraitUpsideDown;
         if (Screen.orientation == ScreenOrientation.AutoRotation
             && (landscape && Screen.height > Screen.width || portrait && Screen.width > Screen.height))
             (Screen.width, Screen.height) = (Screen.height, Screen.width);
-        Engine.Step(Frame);
+        Engine.Step(Frame, input);
     }
 
     static void Wait(float seconds, Action each = null)
@@ -105,7 +105,7 @@ public static class Host
         return true;
     }
 
-    // A tap on the button of the active object with that name.
+    // A tap on the button of the active object with that name, handled in the next frame.
     static void Click(string name)
     {
         Button button = ((Button[])UnityEngine.Object.FindObjectsOfType(typeof(Button))).FirstOrDefault(b => b.name == name);
@@ -124,7 +124,7 @@ public static class Host
             }
         }
         if (!button.interactable) Console.WriteLine("click: " + name + " is not interactable now");
-        else button.onClick.Invoke();
+        else Step(button.onClick.Invoke);
     }
 
     static string Vec(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.00}, {1:0.00})", v.x, v.y);

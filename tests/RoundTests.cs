@@ -29,7 +29,7 @@ public class RoundTests : GameTest
         Assert.Contains("text Score: 0", screen);
         Assert.Contains("text Text: 3", screen);
         Assert.DoesNotContain("image Play:", screen);
-        Assert.Contains("state InGame, wave 0, time 0.50", screen);
+        Assert.Contains("state InGame, wave 0, time 0.5", screen);
         Assert.Contains("minerals 20, clones 0", screen);
         Assert.DoesNotContain("asteroids 0,", screen);
         Assert.Equal(2, Object.FindObjectsOfType(typeof(Launch)).Length);
@@ -42,7 +42,7 @@ public class RoundTests : GameTest
 
         Run("wait 2.9");
         Assert.Equal("Launcher 1", ship.transform.parent.name);
-        Run("wait 0.2");
+        Run("wait 0.1");
         Assert.Equal("CreateShips", ship.transform.parent.name);
         Assert.True(UIManager.Instance.JoystickUI.activeSelf);
         Assert.Contains("text Text: GO", Screen());

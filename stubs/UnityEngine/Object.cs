@@ -574,8 +574,9 @@ namespace UnityEngine
             Call(mb, "Start");
         }
 
-        // host: runs one frame of dt seconds.
-        public static void Step(float dt)
+        // host: runs one frame of dt seconds; input (a tap) is handled after the scripts' Updates, as the
+        // engine's event system does.
+        public static void Step(float dt, Action input = null)
         {
             frame++;
             endOfFrame = false;
@@ -595,6 +596,7 @@ namespace UnityEngine
                 Started(mb);
                 if (Live(mb)) Call(mb, "Update");
             }
+            input?.Invoke();
             AudioSource.Tick(dt);
             RunCoroutines(false);
             endOfFrame = true;
