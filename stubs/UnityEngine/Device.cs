@@ -193,11 +193,15 @@ namespace UnityEngine
         public float orthographicSize = 5;
         public float aspect => (float)Screen.width / Screen.height;
 
+        // Every camera made, in creation order, so that main need not search all objects each call.
+        internal static readonly List<Camera> all = new List<Camera>();
+
         public static Camera main
         {
             get
             {
-                foreach (Camera c in Object.FindObjectsOfType(typeof(Camera)))
+                all.RemoveAll(c => c.destroyed);
+                foreach (Camera c in all)
                     if (c.enabled && c.gameObject.activeInHierarchy && c.gameObject.tag == "MainCamera") return c;
                 return null;
             }

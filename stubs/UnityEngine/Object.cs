@@ -106,6 +106,7 @@ namespace UnityEngine
             c.gameObject = this;
             c.transform = transform ?? (Transform)c;
             components.Add(c);
+            if (c is Camera camera) Camera.all.Add(camera);
             return c;
         }
 
@@ -410,9 +411,11 @@ namespace UnityEngine
         // the same exception is logged once, as the engine's console collapses it.
         internal static void Report(Exception e)
         {
+            // Keyed by the throwing method and offset, so a repeat does not format its stack trace again.
+            System.Diagnostics.StackFrame top = new System.Diagnostics.StackTrace(e, false).GetFrame(0);
+            if (!reported.Add(e.GetType() + e.Message + top?.GetMethod() + top?.GetILOffset())) return;
             string[] lines = e.ToString().Split('\n');
-            if (reported.Add(lines[0] + lines[Math.Min(1, lines.Length - 1)]))
-                Debug.LogError(lines[0].Trim() + (lines.Length > 1 ? " " + lines[1].Trim() : ""));
+            Debug.LogError(lines[0].Trim() + (lines.Length > 1 ? " " + lines[1].Trim() : ""));
         }
 
         // Sends a message to every script on this one object.
