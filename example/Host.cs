@@ -143,5 +143,9 @@ public static class Host
             global::Game.instance.GameState, MobiusTime.wave, MobiusTime.time, MobiusTime.multiplier,
             ship == null ? "none" : Vec(ship.transform.position),
             Count(typeof(AsteroidDrift)), Count(typeof(MineralDrift)), Count(typeof(CloneFly))));
+        // Where the asteroids and minerals in view are, so that the ship can be steered.
+        foreach (Type type in new[] { typeof(AsteroidDrift), typeof(MineralDrift) })
+            Console.WriteLine(type.Name + " in view:" + string.Concat(UnityEngine.Object.FindObjectsOfType(type).Cast<Component>()
+                .Where(c => Math.Abs(c.transform.position.y) <= Camera.main.orthographicSize).Select(c => " " + c.name + " " + Vec(c.transform.position))));
     }
 }
