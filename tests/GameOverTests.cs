@@ -238,7 +238,7 @@ public class GameOverTests : GameTest
 
         MethodInfo submitted = typeof(GameOverScreen).GetMethod("OnScoreSubmitted", BindingFlags.Instance | BindingFlags.NonPublic);
         submitted.Invoke(screen, new object[] { null });
-        submitted.Invoke(screen, new object[] { new UM_LeaderboardResult(new UM_Leaderboard("highscoresPortrait", 5000), new UM_Error("offline")) });
+        submitted.Invoke(screen, new object[] { new UM_LeaderboardResult(new UM_Leaderboard(5000), new UM_Error("offline")) });
         Assert.Contains("Orientation: Portrait\nMessage: (null)", Output);
         Assert.Contains("Message: offline", Output);
         Assert.Equal(0, k.HighScore);

@@ -42,8 +42,7 @@ public class UM_Score
 public class UM_Leaderboard
 {
     private readonly long _best;
-    public UM_Leaderboard(string id, long best) { Id = id; _best = best; }
-    public string Id { get; }
+    public UM_Leaderboard(long best) { _best = best; }
     public UM_Score GetCurrentPlayerScore(UM_TimeSpan span, UM_CollectionType collection) => new UM_Score(_best);
 }
 
@@ -93,13 +92,13 @@ public class UM_GameServiceManager : SA.Common.Pattern.Singleton<UM_GameServiceM
         id ??= string.Empty;
         if (!Connected)
         {
-            ActionScoreSubmitted?.Invoke(new UM_LeaderboardResult(new UM_Leaderboard(id, BestScore(id) ?? 0), NotSignedIn));
+            ActionScoreSubmitted?.Invoke(new UM_LeaderboardResult(new UM_Leaderboard(BestScore(id) ?? 0), NotSignedIn));
             return;
         }
         long best = _best.TryGetValue(id, out long old) && old > score ? old : score;
         _best[id] = best;
         Console.WriteLine($"GameService: submitted {score} to {id}");
-        ActionScoreSubmitted?.Invoke(new UM_LeaderboardResult(new UM_Leaderboard(id, best)));
+        ActionScoreSubmitted?.Invoke(new UM_LeaderboardResult(new UM_Leaderboard(best)));
     }
 
     public void LoadLeaderboardsInfo() => ActionLeaderboardsInfoLoaded?.Invoke(Connected ? new UM_Result() : new UM_Result(NotSignedIn));

@@ -172,7 +172,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) => triggers.Remove(name);
         internal bool IsTriggerSet(string name) => triggers.Contains(name); // host
         public void SetBool(string name, bool v) => bools[name] = v;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         public void SetFloat(string name, float v) => floats[name] = v;
         public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
         public void SetInteger(string name, int v) => ints[name] = v;

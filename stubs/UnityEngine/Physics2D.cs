@@ -19,7 +19,6 @@ namespace UnityEngine
         static HashSet<Pair> touching = new();
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { ignored[layer1, layer2] = ignore; ignored[layer2, layer1] = ignore; }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignored[layer1, layer2];
 
         // host
         internal static void Reset() { Array.Clear(ignored); touching.Clear(); }

@@ -23,7 +23,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction> listeners = new();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
         internal T CopyAs<T>() where T : UnityEvent, new() => new T { listeners = new(listeners) };
     }
