@@ -9,7 +9,6 @@ using Object = UnityEngine.Object;
 
 public class GameOverTests : GameTest
 {
-    static T[] All<T>() where T : Object => (T[])Object.FindObjectsOfType(typeof(T));
 
     static string Text(string name) => GameObject.Find(name)?.GetComponent<Text>().text;
 

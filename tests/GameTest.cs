@@ -72,4 +72,9 @@ public abstract class GameTest : IDisposable
     }
 
     protected static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    protected static T[] All<T>() where T : UnityEngine.Object => (T[])UnityEngine.Object.FindObjectsOfType(typeof(T));
+
+    // The music track that is playing at full volume once a cross-fade is over.
+    protected static AudioClip PlayingTrack() => System.Array.Find(All<AudioSource>(), a => a.isPlaying && a.volume > 0.5f).clip;
 }

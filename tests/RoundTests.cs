@@ -33,8 +33,7 @@ public class RoundTests : GameTest
         Assert.Contains("minerals 20, clones 0", screen);
         Assert.DoesNotContain("asteroids 0,", screen);
         Assert.Equal(2, Object.FindObjectsOfType(typeof(Launch)).Length);
-        AudioSource music = System.Array.Find((AudioSource[])Object.FindObjectsOfType(typeof(AudioSource)), a => a.isPlaying && a.volume > 0.5f);
-        Assert.Equal("classic-ingame", music.clip.name);
+        Assert.Equal("classic-ingame", PlayingTrack().name);
         PlayerFly ship = Find<PlayerFly>();
         Assert.Equal("Launcher 1", ship.transform.parent.name);
         float width = 2 * Camera.main.orthographicSize * Camera.main.aspect;

@@ -7,8 +7,6 @@ using Xunit;
 
 public class SkinTests : GameTest
 {
-    static T[] All<T>() where T : UnityEngine.Object => (T[])UnityEngine.Object.FindObjectsOfType(typeof(T));
-
     static Color Palette(Texture2D palette) => palette.GetPixelBilinear((MobiusTime.startTime + MobiusTime.time) % 97 / 97, 0);
 
     [Fact]

@@ -22,8 +22,8 @@ public class StartTests : GameTest
         Assert.DoesNotContain("image Restart:", screen);
         Assert.DoesNotContain("text Tokens:", screen);
         Assert.Contains("state Menus", screen);
-        AudioSource music = ((AudioSource[])Object.FindObjectsOfType(typeof(AudioSource))).Single(a => a.isPlaying && a.volume > 0.5f);
-        Assert.Equal("neon-menu", music.clip.name);
+        Assert.Single(All<AudioSource>(), a => a.isPlaying && a.volume > 0.5f);
+        Assert.Equal("neon-menu", PlayingTrack().name);
 
         var asteroids = (AsteroidDrift[])Object.FindObjectsOfType(typeof(AsteroidDrift));
         Assert.NotEmpty(asteroids);
