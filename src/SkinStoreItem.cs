@@ -91,9 +91,9 @@ public class SkinStoreItem : MonoBehaviour
         else if (Game.instance.scorekeeper.Tokens >= skin.tokenCost)
         {
             // The token balance is checked first, so the balance never drops below zero here.
-            // Tokens are not saved in this method.
             Game.instance.skin.PurchaseSkin(skin);
             Game.instance.scorekeeper.Tokens -= skin.tokenCost;
+            Game.instance.scorekeeper.SaveValues();
             parent.UpdateTokenText();
             // The skin is owned by now, so equipping it succeeds and the resulting skin change
             // refreshes the button.

@@ -29,7 +29,7 @@ public class SkinTests : GameTest
         const string bought = "text Name: Classic\ntext BuyText: USE\ntext Name: Neon\ntext BuyText: ACTIVE\n";
         Assert.Contains(bought + "text Tokens: 5", Screen());
         Relaunch("wait 1", "click Store", "wait 1");
-        Assert.Contains(bought, Screen());
+        Assert.Contains(bought + "text Tokens: 5", Screen());
         Assert.Equal("Neon", Game.instance.skin.CurrentSkin.name);
     }
 
