@@ -25,6 +25,12 @@ public static class Host
         for (int i = 0; i < 3; i++) Step();
     }
 
+    // Ends the scene as the engine does when the app quits: every object left is destroyed.
+    public static void Quit()
+    {
+        foreach (GameObject go in Engine.objects.ToArray()) UnityEngine.Object.DestroyImmediate(go);
+    }
+
     // One frame; while rotation is unlocked the screen follows the device first.
     public static void Step(Action input = null)
     {
@@ -92,6 +98,11 @@ public static class Host
                     break;
                 case "screen":
                     PrintScreen();
+                    break;
+                case "logging":
+                    // As the box in the spawners' inspector: read at their next Restart.
+                    foreach (CreateAsteroids spawner in UnityEngine.Object.FindObjectsOfType(typeof(CreateAsteroids))) spawner.logging = w[1] == "on";
+                    foreach (CreateMinerals spawner in UnityEngine.Object.FindObjectsOfType(typeof(CreateMinerals))) spawner.logging = w[1] == "on";
                     break;
                 default:
                     Console.WriteLine("unknown command: " + line);

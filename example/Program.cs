@@ -1,6 +1,6 @@
 using System;
 
-// The start: builds the scenes, loads "00 - Loading" and reads typed commands until quit.
+// The start: builds the scenes, loads "00 - Loading" and reads typed commands until quit, then ends the scene.
 public static class Program
 {
     public static void Main()
@@ -8,5 +8,6 @@ public static class Program
         Host.Start();
         string line;
         while ((line = Console.ReadLine()) != null && Host.Run(line)) { }
+        Host.Quit();
     }
 }

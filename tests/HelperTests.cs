@@ -16,10 +16,8 @@ public class HelperTests : GameTest
         Environment.SetEnvironmentVariable("HOME", home);
         try
         {
-            Start("wait 1");
-            Find<CreateAsteroids>().logging = Find<CreateMinerals>().logging = true;
-            Run("click Play", "wait 1");
-            UnityEngine.Object.DestroyImmediate(Find<CreateMinerals>().gameObject);
+            Start("logging on", "click Play", "wait 1");
+            Host.Quit();
         }
         finally { Environment.SetEnvironmentVariable("HOME", old); }
 
