@@ -22,7 +22,7 @@ public class MenuTests : GameTest
     }
 
     // The music sources: the one playing loudest first.
-    static AudioSource[] Music() => ((AudioSource[])Object.FindObjectsOfType(typeof(AudioSource)))
+    static AudioSource[] Music() => All<AudioSource>()
         .Where(s => s.gameObject == AudioController.Instance.gameObject).OrderByDescending(s => s.isPlaying ? s.volume : -1).ToArray();
 
     static void UntilCrash()

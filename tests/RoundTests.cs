@@ -32,7 +32,7 @@ public class RoundTests : GameTest
         Assert.Contains("state InGame, wave 0, time 0.5", screen);
         Assert.Contains("minerals 20, clones 0", screen);
         Assert.DoesNotContain("asteroids 0,", screen);
-        Assert.Equal(2, Object.FindObjectsOfType(typeof(Launch)).Length);
+        Assert.Equal(2, All<Launch>().Length);
         Assert.Equal("classic-ingame", PlayingTrack().name);
         PlayerFly ship = Find<PlayerFly>();
         Assert.Equal("Launcher 1", ship.transform.parent.name);
@@ -118,7 +118,7 @@ public class RoundTests : GameTest
         Assert.Equal(2.2f, MobiusTime.multiplier, 3);
         Run("wait 7.5");
         AsteroidDrift asteroid;
-        while ((asteroid = System.Array.Find((AsteroidDrift[])Object.FindObjectsOfType(typeof(AsteroidDrift)), d => Mathf.Clamp(d.transform.position.y, -6, 6) == d.transform.position.y)) == null)
+        while ((asteroid = System.Array.Find(All<AsteroidDrift>(), d => Mathf.Clamp(d.transform.position.y, -6, 6) == d.transform.position.y)) == null)
             Run("wait 0.1"); // one in view
         Assert.Contains("wave 1,", Screen());
         float t1 = MobiusTime.time;

@@ -25,7 +25,7 @@ public class StartTests : GameTest
         Assert.Single(All<AudioSource>(), a => a.isPlaying && a.volume > 0.5f);
         Assert.Equal("neon-menu", PlayingTrack().name);
 
-        var asteroids = (AsteroidDrift[])Object.FindObjectsOfType(typeof(AsteroidDrift));
+        var asteroids = All<AsteroidDrift>();
         Assert.NotEmpty(asteroids);
         Assert.All(asteroids, a => Assert.InRange(a.transform.position.x, -4.5f, 4.5f));
         AsteroidDrift first = asteroids.Single(a => a.name == "Asteroid 0"), twin = asteroids.Single(a => a.name == "Asteroid 0f");
