@@ -125,9 +125,9 @@ public class AudioController : MonoBehaviour
 
     protected void Update()
     {
-        // Only the playing source follows the game time multiplier; the incoming one keeps its own
-        // pitch while fading.
+        // Both sources follow the game time multiplier, so the incoming one keeps in step while fading.
         CurrentSource.pitch = MobiusTime.multiplier;
+        FadeSource.pitch = MobiusTime.multiplier;
     }
 
     protected void OnDestroy()

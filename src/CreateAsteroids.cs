@@ -27,6 +27,11 @@ public class CreateAsteroids : MonoBehaviour
         SkinManager.OnSkinChanged += OnSkinChanged;
     }
 
+    protected void OnDestroy()
+    {
+        SkinManager.OnSkinChanged -= OnSkinChanged;
+    }
+
     public void Restart()
     {
         // Count scales with visible area, e.g. 7.2 * orthographicSize 5 * aspect 0.5625 = 20.25,
@@ -128,10 +133,12 @@ public class CreateAsteroids : MonoBehaviour
 
     void OnSkinChanged( Skin skin )
     {
+        int sprite = 0;
         for ( int i = 0; i < spawnedAsteroids.Count; i++ )
         {
-            // find random sprite
-            int sprite = (int)( Mathf.Floor( UnityEngine.Random.value * Game.instance.skin.CurrentSkin.asteroids.Length ) );
+            // find random sprite, one for each pair of twins
+            if ( i % 2 == 0 )
+                sprite = (int)( Mathf.Floor( UnityEngine.Random.value * Game.instance.skin.CurrentSkin.asteroids.Length ) );
 
             AsteroidDrift a = spawnedAsteroids[ i ];
             a.SwapSprites( sprite );

@@ -55,6 +55,8 @@ public class CreateMinerals : MonoBehaviour {
             // The path where logs are written to
             string path = string.Format(logNameFormat, logPath, System.DateTime.Now);
 
+            // The previous round's log is closed first, so its rows are written out.
+            this.log?.Close();
             this.log = new StreamWriter(path);
 
             // Begin with a header naming each column of the log data.
@@ -84,10 +86,10 @@ public class CreateMinerals : MonoBehaviour {
     }
 
     private void OnDestroy() {
+        SkinManager.OnSkinChanged -= OnSkinChanged;
         if (logging) {
-            // log exists only if Restart ran with logging on. Changing the logging flag
-            // mid-session can leave it null here.
-            this.log.Close();
+            // log exists only if Restart ran with logging on, so it can be null here.
+            this.log?.Close();
         }
     }
 

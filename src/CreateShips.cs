@@ -38,6 +38,10 @@ public class CreateShips : MonoBehaviour
 		SkinManager.OnSkinChanged += OnSkinChanged;
 	}
 
+	protected void OnDestroy() {
+		SkinManager.OnSkinChanged -= OnSkinChanged;
+	}
+
 	public void Restart ()
 	{
 		// Registered again on every Restart. If MobiusTime keeps earlier handlers, LaunchClone may

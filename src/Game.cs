@@ -124,9 +124,9 @@ public class Game : MonoBehaviour
             shipSpawner.Restart();
             mineralSpawner.Restart();
             scorekeeper.Restart();
-            // Replaces the delegate, dropping handlers added through AddGameOverHandler in earlier
-            // runs.
-            _GameOverEvent = OnGameOver;
+            // Keeps the handlers added through AddGameOverHandler, such as FPSLogger's from its Start.
+            _GameOverEvent -= OnGameOver;
+            _GameOverEvent += OnGameOver;
 
             AudioController.Instance.PlayInGameTrack( false );
         }

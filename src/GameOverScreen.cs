@@ -71,6 +71,9 @@ public class GameOverScreen : MonoBehaviour
         UM_GameServiceManager.OnPlayerConnected -= OnPlayerConnected;
         UM_GameServiceManager.OnPlayerDisconnected -= OnPlayerDisconnected;
         UM_GameServiceManager.ActionScoreSubmitted -= OnScoreSubmitted;
+        // Deactivating stops a running shrink, so it is finished here for the next count-up.
+        isScalingDown = false;
+        tokenValue.transform.localScale = Vector3.one;
     }
 
 	// ##############################

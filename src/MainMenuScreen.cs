@@ -84,8 +84,7 @@ public class MainMenuScreen : MonoBehaviour
     }
 
 	/// <summary>
-	/// On this path the achievements UI opens at once and the overlay is cleared. The loaded
-	/// handler is only subscribed and stays registered until an info-loaded event arrives.
+	/// The achievements UI opens only after the achievements info loads, in OnAchievementsLoaded.
 	/// </summary>
 	public void AchievementsButton()
 	{
@@ -101,8 +100,7 @@ public class MainMenuScreen : MonoBehaviour
 		else
 		{
 			UM_GameServiceManager.ActionAchievementsInfoLoaded += OnAchievementsLoaded;
-			SetLoadingOverlay(false);
-			SA.Common.Pattern.Singleton<UM_GameServiceManager>.Instance.ShowAchievementsUI();
+			SA.Common.Pattern.Singleton<UM_GameServiceManager>.Instance.LoadAchievementsInfo();
 		}
 	}
 

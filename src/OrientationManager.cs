@@ -138,11 +138,15 @@ public class OrientationManager : Singleton<OrientationManager> {
     }
 
     /// <summary>
-    /// Anything that is not a landscape reading counts as portrait, including PortraitUpsideDown.
+    /// Landscape readings count as landscape, portrait ones (PortraitUpsideDown included) as portrait.
+    /// A reading that says neither (unknown, lying flat) follows the screen's own shape.
     /// </summary>
     private Orientation GetOrientation() {
         return (Input.deviceOrientation == DeviceOrientation.LandscapeLeft
-            || Input.deviceOrientation == DeviceOrientation.LandscapeRight)
+            || Input.deviceOrientation == DeviceOrientation.LandscapeRight
+            || (Input.deviceOrientation != DeviceOrientation.Portrait
+                && Input.deviceOrientation != DeviceOrientation.PortraitUpsideDown
+                && Screen.width > Screen.height))
             ? Orientation.Landscape
             : Orientation.Portrait;
     }

@@ -139,9 +139,12 @@ public class SkinManager : Singleton<SkinManager> {
             sprites[i].transform.rotation = rot;
         }
         this.asteroidSprites[asteroid] = sprites;
-        // Only the middle copy keeps its collider, so one object cannot register three hits.
-        Destroy(sprites[0].GetComponent<Collider2D>());
-        Destroy(sprites[2].GetComponent<Collider2D>());
+        // Only the middle copy's collider is on, so one object cannot register three hits. The pool
+        // may hand an edge copy out again as a middle one, so colliders are switched, not destroyed.
+        for (int i = 0; i < sprites.Length; i++) {
+            sprites[i].GetComponent<Collider2D>().enabled = (i == 1);
+            sprites[i].GetComponent<DisableColliderOffscreen>().enabled = (i == 1);
+        }
         return sprites;
     }
 
@@ -181,8 +184,10 @@ public class SkinManager : Singleton<SkinManager> {
         }
 
         this.mineralSprites[mineral] = sprites;
-        // The edge copies have their first child turned off, so only the middle copy shows it.
+        // The edge copies have their first child turned off, so only the middle copy shows it. The
+        // pool may hand an edge copy out again as a middle one, so the middle's is turned on.
         animators[0].transform.GetChild(0).gameObject.SetActive(false);
+        animators[1].transform.GetChild(0).gameObject.SetActive(true);
         animators[2].transform.GetChild(0).gameObject.SetActive(false);
         return animators;
     }

@@ -57,8 +57,11 @@ public class GameOverTests : GameTest
         Assert.Equal(GameState.PostGame, Game.instance.GameState);
         Assert.Contains("Analytics: gameover {wave: 0, score: 0}", Output);
         Assert.True(Find<Explosion>().GetComponent<AudioSource>().isPlaying);
-        var colliders = All<AsteroidDrift>().Select(a => a.transform.Find("middle").GetComponent<Collider2D>()).Where(c => c != null).ToList();
+        // Play hands the menu's sprites out again: every middle copy has its collider, no edge copy's is on.
+        var colliders = All<AsteroidDrift>().Select(a => a.transform.Find("middle").GetComponent<Collider2D>()).ToList();
         Assert.All(colliders, c => Assert.Equal(c.GetComponent<SpriteRenderer>().isVisible, c.enabled));
+        Assert.DoesNotContain(All<AsteroidDrift>(), a => a.transform.Find("left").GetComponent<Collider2D>() is { enabled: true });
+        Assert.DoesNotContain("DisableColliderOffscreen", Output);
         Assert.Contains(colliders, c => !c.enabled);
         Assert.Contains("asteroids 64,", Screen());
         while (MobiusTime.wave == 0) Run("wait 1");

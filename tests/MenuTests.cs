@@ -210,6 +210,19 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void ADeviceLyingFlatOnAWideScreenStartsInLandscape()
+    {
+        UnityEngine.Screen.width = 2250;
+        UnityEngine.Screen.height = 1000;
+        Run("rotate FaceUp");
+        Start("wait 0.1");
+        Assert.Equal(4f, Camera.main.orthographicSize, 3);
+        Assert.Equal(Orientation.Landscape, Find<OrientationManager>().Orientation);
+        Assert.Contains("Analytics: camera {height: 1000, width: 2250}", Output);
+        Assert.NotEmpty(All<AsteroidDrift>());
+    }
+
+    [Fact]
     public void TheCanvasMatchesHeightOnlyOnScreensWiderThanTheReference()
     {
         Start();
