@@ -21,7 +21,7 @@ public class GameOverTests : GameTest
         Run("wait 0.1");
     }
 
-    static void Crash() => Place(All<AsteroidDrift>().First(a => a.transform.Find("middle").GetComponent<Collider2D>() != null));
+    static void Crash() => Place(All<AsteroidDrift>().First());
 
     static void Collect(int n)
     {
