@@ -477,6 +477,14 @@ namespace UnityEngine
                 if (co.owner == (object)owner) co.done = true;
         }
 
+        // A component's end: OnDisable if it was live, OnDestroy if it woke, and its coroutines stop.
+        static void End(Component c, bool active)
+        {
+            if (active && c.awoken && c is Behaviour b && b.enabled) Call(c, "OnDisable");
+            if (c.awoken) Call(c, "OnDestroy");
+            StopCoroutines(c);
+        }
+
         internal static void DestroyNow(Object o)
         {
             if (o is null || o.destroyed) return;
@@ -485,12 +493,7 @@ namespace UnityEngine
                 List<GameObject> tree = Subtree(go);
                 bool active = go.activeInHierarchy;
                 foreach (GameObject g in tree)
-                    foreach (Component c in g.components.ToArray())
-                    {
-                        if (active && g.activeInHierarchy && c.awoken && c is Behaviour b && b.enabled) Call(c, "OnDisable");
-                        if (c.awoken) Call(c, "OnDestroy");
-                        StopCoroutines(c);
-                    }
+                    foreach (Component c in g.components.ToArray()) End(c, active && g.activeInHierarchy);
                 go.transform.parent?.children.Remove(go.transform);
                 foreach (GameObject g in tree)
                 {
@@ -501,9 +504,7 @@ namespace UnityEngine
             }
             else if (o is Component c)
             {
-                if (c.awoken && c.gameObject.activeInHierarchy && c is Behaviour b && b.enabled) Call(c, "OnDisable");
-                if (c.awoken) Call(c, "OnDestroy");
-                StopCoroutines(c);
+                End(c, c.gameObject.activeInHierarchy);
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }
