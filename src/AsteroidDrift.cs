@@ -28,10 +28,10 @@ public class AsteroidDrift : MonoBehaviour
 
     void InitSprites()
     {
-        SpriteRenderer[] someRenderers = Game.instance.skin.SpawnAsteroidSprites( transform, sprite, initialAngle, flipped );
+        SpriteRenderer[] renderers = Game.instance.skin.SpawnAsteroidSprites( transform, sprite, initialAngle, flipped );
         SetColor();
         
-        Bounds bounds = someRenderers[ 0 ].sprite.bounds;
+        Bounds bounds = renderers[ 0 ].sprite.bounds;
         float size = bounds.size.magnitude;
 
         Vector2 BL = Camera.main.ViewportToWorldPoint( Vector2.zero );

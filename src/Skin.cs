@@ -58,8 +58,8 @@ public class Skin {
         this.UIElements = null;
 
         this.fontDict = new Dictionary<TextType, FontElement>();
-        foreach(FontElement feo in this.FontElements) {
-            this.fontDict.Add(feo.type, feo);
+        foreach(FontElement fe in this.FontElements) {
+            this.fontDict.Add(fe.type, fe);
         }
         this.FontElements.Clear();
         this.FontElements = null;

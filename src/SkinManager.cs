@@ -69,8 +69,8 @@ public class SkinManager : Singleton<SkinManager> {
         if (PlayerPrefs.HasKey(saveKey)) {
             // Ownership is stored as skin names joined with "::". Names that no longer exist in
             // the catalogue are silently dropped.
-            string[] idcs = PlayerPrefs.GetString(saveKey).Split(new string[] { "::" }, StringSplitOptions.None);
-            this.ownedSkins = this.skins.Where(s => idcs.Contains(s.name)).ToList();
+            string[] ownedNames = PlayerPrefs.GetString(saveKey).Split(new string[] { "::" }, StringSplitOptions.None);
+            this.ownedSkins = this.skins.Where(s => ownedNames.Contains(s.name)).ToList();
         } else {
             this.ownedSkins = new List<Skin>();
             // A first run owns only the default skin, and it is saved straight away so the key

@@ -34,7 +34,7 @@ public class UITransitions : MonoBehaviour
     /// Input is blocked for the whole fade, on and off alike, and re-enabled only at the end.
     /// onComplete must not be null.
     /// </summary>
-    IEnumerator CR_Transition(CanvasGroup screen, float startingValue, float targetValue, System.Action onCompelte)
+    IEnumerator CR_Transition(CanvasGroup screen, float startingValue, float targetValue, System.Action onComplete)
     {
         screen.interactable = false;
 
@@ -50,6 +50,6 @@ public class UITransitions : MonoBehaviour
         // The loop exits before the curve reaches its end, so the final alpha is set exactly.
         screen.alpha = targetValue;
         screen.interactable = true;
-        onCompelte.Invoke();
+        onComplete.Invoke();
     }
 }
