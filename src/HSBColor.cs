@@ -69,10 +69,6 @@ public struct HSBColor
         }
 
         // Clamping covers b or s outside 0..1.
-        float rf = Mathf.Clamp01(r);
-        float gf = Mathf.Clamp01(g);
-        float bf = Mathf.Clamp01(bl);
-
-        return new Color(rf, gf, bf, a);
+        return new Color(Mathf.Clamp01(r), Mathf.Clamp01(g), Mathf.Clamp01(bl), a);
     }
 }

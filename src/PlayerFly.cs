@@ -155,7 +155,7 @@ public class PlayerFly : AbstractShip
 			viewportTopMove.y = 1;
 			
 			// Reset accordingly
-			deltaPos = (Vector3)Camera.main.ViewportToWorldPoint(viewportTopMove) - top.position;
+			deltaPos = Camera.main.ViewportToWorldPoint(viewportTopMove) - top.position;
 			speed.y = 0;
 		}
 		
@@ -164,7 +164,7 @@ public class PlayerFly : AbstractShip
 		
 		if (viewportBottomMove.y < 0) {
 			viewportBottomMove.y = 0;
-			deltaPos = (Vector3)Camera.main.ViewportToWorldPoint(viewportBottomMove) - bottom.position;
+			deltaPos = Camera.main.ViewportToWorldPoint(viewportBottomMove) - bottom.position;
 			speed.y = 0;
 		}
 
