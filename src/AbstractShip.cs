@@ -144,7 +144,7 @@ public abstract class AbstractShip : MonoBehaviour
 			// Translate speed to (x-)component of sprite up vector
 			Vector3 up3 = new Vector3 (speed.x, speed.y + baseSpeed, 0);
 
-			// Calulate rotation that takes vector zero to up vector
+			// Calculate rotation that takes vector zero to up vector
 			Quaternion dir = Quaternion.FromToRotation (Vector3.up, up3);
 		
 			for (int i = 0; i < sprites.Length; ++i) {

@@ -53,7 +53,7 @@ public class CreateAsteroids : MonoBehaviour
         var presetTimings = new System.Collections.Generic.List<float>();
         for ( int i = 0; i < nAsteroids; i++ )
         {
-            // triangular distrubution
+            // triangular distribution
             float timing = ( UnityEngine.Random.value + UnityEngine.Random.value ) / 2f;
             // apply buffer & scale
             timing = buffer + ( timing * ( MobiusTime.waveDuration - ( 2f * buffer ) ) );

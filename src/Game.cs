@@ -62,7 +62,7 @@ public class Game : MonoBehaviour
 
         _gameState = GameState.Menus;
 
-        // quick way of warming up instance - all references will be then intiialised early
+        // quick way of warming up instance - all references will be then initialised early
         Pool pool = Singleton<Pool>.Instance;
 
         // local components

@@ -23,7 +23,7 @@ public class MineralDrift : MonoBehaviour
 	// Time of entry
 	public float enterTime;
 
-	// Positiom at time of entry
+	// Position at time of entry
 	public Vector3 enterPos;
 
 	// Drift vector
